@@ -7,9 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebControls;
 
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
