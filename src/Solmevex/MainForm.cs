@@ -163,8 +163,8 @@ namespace Solmevex
 				&& GUIHelper.ImportDataIntoListSync(m_siteUrl.Text, m_siteName, m_listName.Text, data, limit, m_ignoreErrors.Checked, out errors))
 			{
 				int rows = limit < 1 ? data.Rows.Count : Math.Min(limit, data.Rows.Count);
-				string stopped = errors.Count > 0 && !m_ignoreErrors.Checked ? " (the import stopped at the first)" : "";
-				MessageBox.Show(rows + " rows sent, " + errors.Count + " failed" + stopped + "\n" + string.Join("\n", errors));
+				string result = errors.Count > 0 && !m_ignoreErrors.Checked ? "The import stopped at the failed row." : rows + " rows sent, " + errors.Count + " failed.";
+				MessageBox.Show(result + "\n" + string.Join("\n", errors));
 			}
 		}
 	}
