@@ -48,7 +48,7 @@ namespace Solmevex.Tests
 		}
 
 		/// <summary>Runs a call whose path shows message boxes, closing each one.</summary>
-		internal static T Dismissing<T>(Func<T> call)
+		private static T Dismissing<T>(Func<T> call)
 		{
 			using (Timer timer = new Timer { Interval = 300 })
 			{
