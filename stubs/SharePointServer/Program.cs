@@ -20,8 +20,8 @@ namespace SharePointServer
 		public static void Main(string[] args)
 		{
 			Start(args.Length > 0 ? args[0] : "http://localhost:8080/");
-			Console.WriteLine("Serving; press Enter to stop.");
-			Console.ReadLine();
+			Console.WriteLine("Serving; Ctrl+C stops.");
+			Thread.Sleep(Timeout.Infinite);
 		}
 
 		public static HttpListener Start(string prefix)
