@@ -51,7 +51,7 @@ namespace Solmevex
 				using (SPSite site = new SPSite(siteURL))
 				using (SPWeb web = site.OpenWeb())
 				{
-					SPList list = web.Lists[listName];
+					SPListItemCollection items = web.Lists[listName].Items;
 					if (limitRows < 1)
 					{
 						limitRows = int.MaxValue;
@@ -61,7 +61,7 @@ namespace Solmevex
 					{
 						try
 						{
-							SPListItem item = list.Items.Add();
+							SPListItem item = items.Add();
 							foreach (DataColumn column in data.Columns)
 							{
 								if (data.Rows[i][column] != DBNull.Value)
