@@ -49,11 +49,13 @@ namespace Solmevex
 
             try
             {
-                DbConnection connection = m_currentDBParams.GetConnection();
-                connection.Open();
-                dataTable = connection.GetSchema("Tables");
-                connection.Close();
-                connection.Dispose();
+                using (DbConnection connection = m_currentDBParams.GetConnection())
+                {
+                    connection.Open();
+                    dataTable = connection.GetSchema("Tables");
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -89,19 +91,21 @@ namespace Solmevex
 
             try
             {
-                DbConnection connection = m_currentDBParams.GetConnection();
-                DbCommand command = connection.CreateCommand();
-				command.CommandText = sql;
-                if (storedProc) command.CommandType = CommandType.StoredProcedure;
-                connection.Open();
-                DbDataReader dataReader = command.ExecuteReader();
-                // GetSchemaTable describes the result set's columns, one row per column, and must
-                // be read before the reader is closed.
-                dataTable = dataReader.GetSchemaTable();
-                dataReader.Close();
-                connection.Close();
-                command.Dispose();
-                connection.Dispose();
+                using (DbConnection connection = m_currentDBParams.GetConnection())
+                using (DbCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    if (storedProc) command.CommandType = CommandType.StoredProcedure;
+                    connection.Open();
+                    DbDataReader dataReader = command.ExecuteReader();
+                    // GetSchemaTable describes the result set's columns, one row per column, and must
+                    // be read before the reader is closed.
+                    dataTable = dataReader.GetSchemaTable();
+                    dataReader.Close();
+                    connection.Close();
+                    command.Dispose();
+                    connection.Dispose();
+                }
 
                 // Column types are translated in place before the table is returned to the caller.
                 SPHelper.MapDataColumns(dataTable);
@@ -156,6 +160,7 @@ namespace Solmevex
                 dataAdapter.Fill(dataSet);
                 dataAdapter.Dispose();
                 command.Dispose();
+                connection.Dispose();
 
                 // Only the first result set is returned. If the command yields none, the DataSet
                 // is disposed and null is returned.

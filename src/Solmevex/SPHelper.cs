@@ -57,6 +57,8 @@ namespace Solmevex
 					fieldtype = SPFieldType.Number;
 				else if(datatype == typeof(short))
 					fieldtype = SPFieldType.Number;
+				else if(datatype == typeof(long))
+					fieldtype = SPFieldType.Number;
 				else if(datatype == typeof(float))
 					fieldtype = SPFieldType.Number;
 				else if(datatype == typeof(double))

@@ -109,7 +109,7 @@ namespace Solmevex
                 for (int i = 0; i < columnMappings.Count; i++)
                 {
                     xViewFields.InnerXml = xViewFields.InnerXml +
-                            @"<FieldRef Name=""" + columnMappings[i].m_SharePointColumn + @""" />";
+                            @"<FieldRef Name=""" + System.Security.SecurityElement.Escape(columnMappings[i].m_SharePointColumn) + @""" />";
 
                     //Normal Strings
                     if (columnMappings[i].m_SharePointColumn.ToLower() != "title")
@@ -118,7 +118,7 @@ namespace Solmevex
                         // example, with Title at index 0 the first ID is 2.
                         xNewFields.InnerXml += string.Format("<Method ID='{0}'><Field DisplayName='{1}' Description='{1}' Type='{2}'></Field></Method>",
                             (i + 1),
-                            columnMappings[i].m_SharePointColumn,
+                            System.Security.SecurityElement.Escape(columnMappings[i].m_SharePointColumn),
                             columnMappings[i].m_sharepointType);
 
                     }
@@ -219,9 +219,9 @@ namespace Solmevex
                         {
                             continue;
                         }
-                        // Column names are used as field names as they stand. Only the value is
+                        // Column names are used as field names. The name and the value are
                         // XML-escaped.
-                        strMethodBld.Append(@"<Field Name='").Append(data.Columns[j].ColumnName).Append(@"'>").Append(System.Security.SecurityElement.Escape(data.Rows[i][data.Columns[j].ColumnName].ToString())).Append(@"</Field>");
+                        strMethodBld.Append(@"<Field Name='").Append(System.Security.SecurityElement.Escape(data.Columns[j].ColumnName)).Append(@"'>").Append(System.Security.SecurityElement.Escape(data.Rows[i][data.Columns[j].ColumnName].ToString())).Append(@"</Field>");
                     }
 
                     strMethodBld.Append(@"</Method>");
@@ -231,6 +231,12 @@ namespace Solmevex
                     try
                     {
                         XmlNode pNode = listService.UpdateListItems(haz, returnedNode);
+                        // A rejected row comes back as a non-zero ErrorCode in its Result, not as a fault.
+                        XmlNode errorCode = pNode.SelectSingleNode(".//*[local-name()='ErrorCode']");
+                        if (errorCode != null && errorCode.InnerText != "0x00000000")
+                        {
+                            throw new Exception(errorCode.NextSibling != null ? errorCode.NextSibling.InnerText : errorCode.InnerText);
+                        }
                     }
                     catch (Exception exc)
                     {

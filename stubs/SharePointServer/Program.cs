@@ -88,14 +88,24 @@ namespace SharePointServer
 					view.Update();
 					return new XElement(NS + "View", new XAttribute("Name", view.ID.ToString("B")));
 				case "UpdateListItems":
-					foreach (XElement method in Named(arg("updates"), "Method").Where(m => (string)m.Attribute("Cmd") == "New"))
+					// As the real service does, a rejected row is reported in its Result, not as a fault.
+					return new XElement(NS + "Results", Named(arg("updates"), "Method").Where(m => (string)m.Attribute("Cmd") == "New").Select(method =>
 					{
-						SPListItem item = list.Items.Add();
-						foreach (XElement field in Named(method, "Field"))
-							item[(string)field.Attribute("Name")] = field.Value;
-						item.Update();
-					}
-					return new XElement(NS + "Results");
+						XElement result = new XElement(NS + "Result", new XAttribute("ID", method.Attribute("ID").Value + ",New"), new XElement(NS + "ErrorCode", "0x00000000"));
+						try
+						{
+							SPListItem item = list.Items.Add();
+							foreach (XElement field in Named(method, "Field"))
+								item[(string)field.Attribute("Name")] = field.Value;
+							item.Update();
+						}
+						catch (Exception exc)
+						{
+							result.SetElementValue(NS + "ErrorCode", "0x80070057");
+							result.Add(new XElement(NS + "ErrorText", exc.Message));
+						}
+						return result;
+					}).ToList());
 			}
 			throw new NotSupportedException(op);
 		}

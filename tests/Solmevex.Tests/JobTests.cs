@@ -122,6 +122,10 @@ namespace Solmevex.Tests
 			Assert.Equal(new[] { "Title", "Quantity", "Added" }, list.DefaultView.ViewFields);
 			Assert.Equal(new[] { "a", "c", "a" }, list.Items.Select(i => i["Title"]));
 			Assert.Equal("2024-01-04T00:00:00", list.Items[1]["Added"]);
+
+			List<ColumnMapping> special = new List<ColumnMapping> { new ColumnMapping { m_DatabaseColumn = "notes", m_SharePointColumn = "Owner's & notes", m_sharepointType = SPFieldType.Note } };
+			Assert.True(Dismissing(() => GUIHelper.CreateSPList(s_server, "", "Notes " + useObjectModel, special)));
+			Assert.Contains(new SPSite(s_server).OpenWeb().Lists["Notes " + useObjectModel].Fields, f => f.Title == "Owner's & notes");
 		}
 
 		[Fact]
