@@ -126,24 +126,24 @@ namespace Solmevex
                 }
 
                 // The fields must exist before the view update below refers to them.
-                System.Xml.XmlNode newFields = listService.UpdateList(listName, null, xNewFields, null, null, null);
+                listService.UpdateList(listName, null, xNewFields, null, null, null);
 
                 //Update the view, so we add the mapping fields
 
                 //all Views
-                Views vo = new Views();
+                Views viewService = new Views();
                 if (SPHelper.m_currentUser)
                 {
-                    vo.Credentials = System.Net.CredentialCache.DefaultCredentials;
+                    viewService.Credentials = System.Net.CredentialCache.DefaultCredentials;
                 }
                 else
                 {
-                    vo.Credentials = new System.Net.NetworkCredential(SPHelper.m_user, SPHelper.m_password);
+                    viewService.Credentials = new System.Net.NetworkCredential(SPHelper.m_user, SPHelper.m_password);
                 }
-                vo.Url = siteURL + "/_vti_bin/Views.asmx";
+                viewService.Url = siteURL + "/_vti_bin/Views.asmx";
 
                 //Get all views
-                XmlNode nodeViews = vo.GetViewCollection(listName);
+                XmlNode nodeViews = viewService.GetViewCollection(listName);
                 string strViewName = string.Empty;
 
                 //Foreach views
@@ -158,7 +158,7 @@ namespace Solmevex
                     }
                 }
 
-                newFields = vo.UpdateView(listName, strViewName, null, null, xViewFields, null, null, null);
+                viewService.UpdateView(listName, strViewName, null, null, xViewFields, null, null, null);
 
                 return true;
             }
@@ -183,8 +183,6 @@ namespace Solmevex
             errorList = new List<string>();
             try
             {
-                XmlDocument soapMessage = new XmlDocument();
-                soapMessage.CreateElement("Batch");
                 Lists listService = new Lists();
                 if (SPHelper.m_currentUser)
                 {
@@ -198,7 +196,7 @@ namespace Solmevex
                 listService.Url = siteURL + "/_vti_bin/Lists.asmx";
 
                 XmlNode returnedNode = listService.GetList(listName);
-                string haz = returnedNode.Attributes["ID"].Value;
+                string listID = returnedNode.Attributes["ID"].Value;
 
                 // Zero or a negative value means no limit, so every row is imported.
                 if (limitRows < 1)
@@ -230,9 +228,9 @@ namespace Solmevex
                     returnedNode.InnerXml = strMethodBld.ToString();
                     try
                     {
-                        XmlNode pNode = listService.UpdateListItems(haz, returnedNode);
+                        XmlNode result = listService.UpdateListItems(listID, returnedNode);
                         // A rejected row comes back as a non-zero ErrorCode in its Result, not as a fault.
-                        XmlNode errorCode = pNode.SelectSingleNode(".//*[local-name()='ErrorCode']");
+                        XmlNode errorCode = result.SelectSingleNode(".//*[local-name()='ErrorCode']");
                         if (errorCode != null && errorCode.InnerText != "0x00000000")
                         {
                             throw new Exception(errorCode.NextSibling != null ? errorCode.NextSibling.InnerText : errorCode.InnerText);
