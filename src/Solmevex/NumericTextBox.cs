@@ -7,8 +7,8 @@ namespace Solmevex
     {
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            // Allows only digits and backspace (char 8). Every other key press is marked handled.
-            if (Char.IsDigit(e.KeyChar) || e.KeyChar == 8)
+            // Allows only digits and backspace. Every other key press is marked handled.
+            if (Char.IsDigit(e.KeyChar) || e.KeyChar == (char)Keys.Back)
             {
                 return;
             }

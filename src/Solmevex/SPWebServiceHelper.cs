@@ -12,6 +12,8 @@ using Solmevex.OsmossisWebs;
 using Solmevex.OsmossisViews;
 using System.Data;
 
+using Microsoft.SharePoint;
+
 namespace Solmevex
 {
     /// <summary>
@@ -99,7 +101,7 @@ namespace Solmevex
                     listService.Credentials = new System.Net.NetworkCredential(SPHelper.m_user, SPHelper.m_password);
                 }
                 listService.Url = siteURL + "/_vti_bin/Lists.asmx";
-                listService.AddList(listName, listName, 100);
+                listService.AddList(listName, listName, (int)SPListTemplateType.GenericList);
 
                 XmlDocument xDoc = new XmlDocument();
                 XmlNode xNewFields = xDoc.CreateNode(XmlNodeType.Element, "Fields", "");
