@@ -1,19 +1,7 @@
 using System;
-using System.Security;
-using System.Runtime.InteropServices;
-
 using System.Data;
-using System.Windows.Forms;
-using System.Xml.Serialization;
 
 using Microsoft.SharePoint;
-
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.Data.SqlClient;
 
 namespace Solmevex
 {
