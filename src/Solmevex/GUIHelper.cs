@@ -53,8 +53,6 @@ namespace Solmevex
                 {
                     connection.Open();
                     dataTable = connection.GetSchema("Tables");
-                    connection.Close();
-                    connection.Dispose();
                 }
             }
             catch (Exception ex)
@@ -102,9 +100,6 @@ namespace Solmevex
                     // be read before the reader is closed.
                     dataTable = dataReader.GetSchemaTable();
                     dataReader.Close();
-                    connection.Close();
-                    command.Dispose();
-                    connection.Dispose();
                 }
 
                 // Column types are translated in place before the table is returned to the caller.
